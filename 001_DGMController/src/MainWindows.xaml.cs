@@ -333,10 +333,10 @@ namespace DGMController
             }
             for (var i = 0; i < this.Config.DeskConfigs.Length; i++)
             {
-                // This relies on the DGMCommand members from NextPaper1 onward being consecutive,
+                // This relies on the DGMCommand members from s1nextpaper onward being consecutive,
                 // so that adding i gives the command for desktop i. Entries are numbered from 1
                 // and keyed by digit: desktop index 2 gets "桌面3切换下一张" with key "3".
-                this.MenuManager.SetMenuCommand(this.CbPerNext.IsChecked == true, Enum.GetName(typeof(DGMServer.DGMCommand), DGMServer.DGMCommand.NextPaper1 + i), $"桌面{i + 1}切换下一张", $"{i + 1}");
+                this.MenuManager.SetMenuCommand(this.CbPerNext.IsChecked == true, Enum.GetName(typeof(DGMServer.DGMCommand), DGMServer.DGMCommand.s1nextpaper + i), $"桌面{i + 1}切换下一张", $"{i + 1}");
             }
         }
 
@@ -358,8 +358,8 @@ namespace DGMController
             for (var i = 0; i < this.Config.DeskConfigs.Length; i++)
             {
                 // The key letter is 'A' + i (65 is 'A'), so desktop index 2 gets "C". This relies
-                // on the FavPaper0 members being consecutive.
-                this.MenuManager.SetMenuCommand(this.CbPerFav.IsChecked == true, Enum.GetName(typeof(DGMServer.DGMCommand), DGMServer.DGMCommand.FavPaper0 + i), $"收藏桌面{i + 1}的壁纸", $"{(char)(i + 65)}");
+                // on the s1favpapper members being consecutive.
+                this.MenuManager.SetMenuCommand(this.CbPerFav.IsChecked == true, Enum.GetName(typeof(DGMServer.DGMCommand), DGMServer.DGMCommand.s1favpapper + i), $"收藏桌面{i + 1}的壁纸", $"{(char)(i + 65)}");
             }
         }
 
@@ -372,8 +372,8 @@ namespace DGMController
             for (var i = 0; i < this.Config.DeskConfigs.Length; i++)
             {
                 // The key letter counts down from 'Z', so desktop index 2 gets "X". This relies on
-                // the DeletePaper0 members being consecutive.
-                this.MenuManager.SetMenuCommand(this.CbPerDel.IsChecked == true, Enum.GetName(typeof(DGMServer.DGMCommand), DGMServer.DGMCommand.DeletePaper0 + i), $"删除桌面{i + 1}的壁纸", $"{(char)('Z' - i)}");
+                // the s1deletepaper members being consecutive.
+                this.MenuManager.SetMenuCommand(this.CbPerDel.IsChecked == true, Enum.GetName(typeof(DGMServer.DGMCommand), DGMServer.DGMCommand.s1deletepaper + i), $"删除桌面{i + 1}的壁纸", $"{(char)('Z' - i)}");
             }
         }
 

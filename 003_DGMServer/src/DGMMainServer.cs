@@ -124,16 +124,16 @@ namespace DGMServer
                             this.Config.SetFavorite(item.CurrentPapper);
                         };
                         break;
-                    case DGMCommand.s1favpaper:
-                    case DGMCommand.s2favpaper:
-                    case DGMCommand.s3favpaper:
-                    case DGMCommand.s4favpaper:
-                    case DGMCommand.s5favpaper:
-                    case DGMCommand.s6favpaper:
-                    case DGMCommand.s7favpaper:
-                    case DGMCommand.s8favpaper:
-                    case DGMCommand.s9favpaper:
-                        // s1favpaper is 161, so s1 maps to index 0.
+                    case DGMCommand.s1favpapper:
+                    case DGMCommand.s2favpapper:
+                    case DGMCommand.s3favpapper:
+                    case DGMCommand.s4favpapper:
+                    case DGMCommand.s5favpapper:
+                    case DGMCommand.s6favpapper:
+                    case DGMCommand.s7favpapper:
+                    case DGMCommand.s8favpapper:
+                    case DGMCommand.s9favpapper:
+                        // s1favpapper is 161, so s1 maps to index 0.
                         int fvpe = command - 161;
                         if (fvpe < this.Config.DeskConfigs.Length) this.Config.SetFavorite(this.Config.DeskConfigs[fvpe].CurrentPapper);
                         break;
