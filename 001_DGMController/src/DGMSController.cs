@@ -7,7 +7,7 @@ namespace DGMController
 {
     public class DGMSController : IDisposable
     {
-        private static readonly string ServiceName = "ZMJ壁纸切换服务";
+        private static readonly string ServiceName = "DGM壁纸切换服务";
 
         private readonly ServiceController DGMSService;
 

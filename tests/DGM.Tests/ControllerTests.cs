@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using DGMController;
+using DGMServer;
+using Microsoft.Win32;
+using Xunit;
+
+namespace DGM.Tests
+{
+    /// <summary>
+    /// The controller's service calls and the quick-menu command, through the stand-in service
+    /// manager and the service's own exe, as the controller installs and starts it.
+    /// </summary>
+    public class ControllerTests
+    {
+        private static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/";
+
+        private static readonly string DefConfig = Path.Combine(Folder, "def.config");
+
+        /// <summary>
+        /// Installs (or with -u removes) the service through DGMSController in an AppDomain based on
+        /// the program folder with its trailing separator, as the programs' own are; the test
+        /// runner's lacks it, and Mono reads the "\\" that DGMSController puts before
+        /// InstallUtil's argument as an escape. Returns what InstallUtil printed.
+        /// </summary>
+        private static string[] Install(bool uninstall = false)
+        {
+            AppDomain domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = Folder });
+            try
+            {
+                domain.SetData("uninstall", uninstall);
+                domain.DoCallBack(InstallInThisDomain);
+                return (string[])domain.GetData("lines");
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void InstallInThisDomain()
+        {
+            List<string> lines = new List<string>();
+            if ((bool)AppDomain.CurrentDomain.GetData("uninstall")) DGMSController.UnInstallServer(lines.Add);
+            else DGMSController.InstallServer(lines.Add);
+            AppDomain.CurrentDomain.SetData("lines", lines.ToArray());
+        }
+
+        private static string RunQuickMenu(string arg)
+        {
+            using Process p = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Folder, "DGMQuickMenuCommand.exe")}\" {arg}")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+            p.WaitForExit();
+            Assert.Equal(0, p.ExitCode);
+            return output;
+        }
+
+        [Fact]
+        public void InstallUtilListsTheServiceWithDesktopInteractAndUninstallRemovesIt()
+        {
+            using Desk desk = new Desk();
+            string[] lines = Install();
+
+            Assert.Contains(lines, x => x?.Contains("DGM壁纸切换服务") == true);
+            using (DGMSController found = DGMSController.FindServer()) Assert.NotNull(found);
+            Assert.Contains("DesktopInteract=True", File.ReadAllLines(Path.Combine(desk.Root, "services", "DGM壁纸切换服务.service")));
+            Install(uninstall: true);
+            Assert.Null(DGMSController.FindServer());
+        }
+
+        [Fact]
+        public void QuickMenuCommandsReachTheRunningService()
+        {
+            using Desk desk = new Desk("M1", "M2");
+            foreach (string name in new[] { "a.png", "b.png", "c.png", "d.png", "e.png", "f.png" }) desk.Picture(name);
+            new DGMConfig { DeskConfigs = new[] { desk.Monitor("M1"), desk.Monitor("M2") } }.SaveTo(DefConfig);
+            Install();
+            using DGMSController controller = DGMSController.FindServer();
+            Assert.True(controller.Start());
+            try
+            {
+                RunQuickMenu("nextpaper");
+                string first = desk.Wallpaper("M1"), second = desk.Wallpaper("M2");
+                Assert.NotNull(first);
+                Assert.NotNull(second);
+                RunQuickMenu("s2nextpaper");
+                Assert.Equal(first, desk.Wallpaper("M1"));
+                Assert.NotEqual(second, desk.Wallpaper("M2"));
+                second = desk.Wallpaper("M2");
+                RunQuickMenu("s2favpapper");
+                RunQuickMenu("favoritepapper");
+                RunQuickMenu("s2deletepaper");
+                Assert.False(File.Exists(second));
+                Assert.Equal(first, desk.Wallpaper("M1"));
+                string third = desk.Wallpaper("M2");
+                RunQuickMenu("deletepaper");
+                Assert.False(File.Exists(first));
+                Assert.False(File.Exists(third));
+                Assert.True(controller.Stop());
+                Assert.Equal(new[] { first, second }.OrderBy(x => x), DGMConfig.LoadFrom(DefConfig).FavoritePappers.OrderBy(x => x));
+            }
+            finally
+            {
+                controller.Stop();
+                File.Delete(DefConfig);
+            }
+        }
+
+        [Fact]
+        public void QuickMenuCommandExitsQuietlyWithNoInstalledService()
+        {
+            using Desk desk = new Desk();
+
+            Assert.Equal(string.Empty, RunQuickMenu("nextpaper"));
+        }
+    }
+}
