@@ -12,5 +12,12 @@ fi
 # The code's paths use backslashes; the service names are Chinese.
 export MONO_IOMAP=all LC_ALL=C.UTF-8
 
+# The stand-in wallpaper server, up while the tests run.
+export DGM_WALLPAPER_SERVER=${DGM_WALLPAPER_SERVER:-/tmp/dgm-wallpaper-server}
+bash stubs/WallpaperServer/setup.sh "$DGM_WALLPAPER_SERVER"
+python3 stubs/WallpaperServer/server.py "$DGM_WALLPAPER_SERVER" &
+server=$!
+trap 'kill $server' EXIT
+
 dotnet build DGM.sln
 dotnet test DGM.sln --no-build
