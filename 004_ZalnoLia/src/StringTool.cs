@@ -41,7 +41,7 @@ namespace ZalnoLia
         /// <returns></returns>
         public static string ToMoneyString(this double money)
         {
-            return $"{Math.Round(money):0.##}元";
+            return $"{Math.Round(money, 2):0.##}元";
         }
 
         /// <summary>
@@ -125,22 +125,23 @@ namespace ZalnoLia
             //记录第一个字母是否为大写
             bool isUp = wd[0] < 'a';
             var st = 0;
+            var ind = 0;
             while (true)
             {
                 //获取大小写切换区域
-                var ind = wd.IndexOfChar(c => isUp ^ c < 'a', st);
+                ind = wd.IndexOfChar(c => isUp ^ c < 'a', ind);
                 if (ind < 0)
                 {
                     lst.Add(wd.Substring(st));
                     break;
                 }
-                lst.Add(wd.Substring(st, ind - st + 1));
-                st += ind;
-                isUp = wd[st] < 'a';
-                if (ind <= 0)
+                // Only a switch from lower to upper case starts a new word.
+                if (!isUp)
                 {
-                    break;
+                    lst.Add(wd.Substring(st, ind - st));
+                    st = ind;
                 }
+                isUp = !isUp;
             }
         }
 

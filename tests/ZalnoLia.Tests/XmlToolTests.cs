@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security;
 using Xunit;
 
@@ -8,6 +9,29 @@ namespace ZalnoLia.Tests
     public class XmlToolTests
     {
         private static readonly Uri Site = new Uri("https://site.example/maps/sitemap.xml");
+
+        [Fact]
+        public void TryParseReadsElementsAndAttributesOrGivesTheError()
+        {
+            Assert.True("<feed><Item id='1' Lang='zh'>a</Item><item>b</item><other/></feed>".TryParse(out SecurityElement feed, out string none));
+            Assert.Equal(string.Empty, none);
+            Assert.Equal(new[] { "a", "b" }, feed.GetElements("item").Select(x => x.Text));
+            Assert.Equal(new[] { "zh" }, feed.GetElements("item")[0].GetAttribute("lang"));
+            Assert.Empty(feed.GetElements("other")[0].GetElements("item"));
+            Assert.Empty(feed.GetElements("other")[0].GetAttribute("id"));
+
+            Assert.False("<feed><item></feed>".TryParse(out SecurityElement bad, out string message));
+            Assert.Null(bad);
+            Assert.StartsWith("sitemap文档解析异常:", message);
+        }
+
+        [Fact]
+        public void TryGetUrlsReadsOneLocPerLine()
+        {
+            Assert.True("<loc>https://site.example/a</loc>\r\n<loc>site.example/b</loc>\n<loc>c.html</loc>\n<loc>http://[bad</loc>".TryGetUrls(Site, out string[] urls));
+
+            Assert.Equal(new[] { "https://site.example/a", "https://site.example/b", "https://site.example/maps/c.html" }, urls);
+        }
 
         [Fact]
         public void GetUrlsMakesRelativeLocsAbsoluteAgainstTheSitemap()
