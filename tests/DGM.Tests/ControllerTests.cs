@@ -115,6 +115,92 @@ namespace DGM.Tests
         }
 
         [Fact]
+        public void ControllerCallsReachTheServiceAsTheirCommands()
+        {
+            using Desk desk = new Desk("M1", "M2");
+            string own = Path.Combine(desk.Root, "own");
+            string a = desk.Picture("../own/a.png");
+            foreach (string name in new[] { "b.png", "c.png", "d.png" }) desk.Picture(name);
+            DesktopConfig first = desk.Monitor("M1");
+            first.DirPaths = new[] { own };
+            new DGMConfig { DeskConfigs = new[] { first, desk.Monitor("M2") } }.SaveTo(DefConfig);
+            Install();
+            using DGMSController controller = DGMSController.FindServer();
+            Assert.False(controller.IsRunning);
+            Assert.True(controller.Start());
+            try
+            {
+                Assert.True(controller.IsRunning);
+                Assert.True(controller.SwitchToNextPaper(1));
+                Assert.Null(desk.Wallpaper("M1"));
+                string second = desk.Wallpaper("M2");
+                controller.SetFavorite(1);
+                controller.DeletePaper(1);
+                Assert.False(File.Exists(second));
+                Assert.NotEqual(second, desk.Wallpaper("M2"));
+
+                controller.SwitchToNextPaper(0);
+                Assert.Equal(a, desk.Wallpaper("M1"));
+                File.Delete(a);
+                string b = desk.Picture("../own/b.png");
+                controller.UpdatePaperList();
+                controller.SwitchToNextPaper(0);
+                Assert.Equal(b, desk.Wallpaper("M1"));
+                controller.SyncConfig();
+                DGMConfig synced = DGMConfig.LoadFrom(DefConfig);
+                Assert.Equal(new[] { second }, synced.FavoritePappers);
+                Assert.Equal(b, synced.DeskConfigs[0].CurrentPapper);
+
+                first.DirPaths = new[] { desk.Pictures };
+                new DGMConfig { DeskConfigs = new[] { first } }.SaveTo(DefConfig);
+                controller.ReloadConfig();
+                controller.SwitchToNextPaper(0);
+                Assert.Equal(desk.Pictures, Path.GetDirectoryName(desk.Wallpaper("M1")));
+                Assert.True(controller.Stop());
+                Assert.False(controller.IsRunning);
+            }
+            finally
+            {
+                controller.Stop();
+                File.Delete(DefConfig);
+            }
+        }
+
+        [Fact]
+        public void MenuEntriesAreAddedReportedAndRemovedUnderTheDesktopBackground()
+        {
+            // The key always stands on Windows. Mono drops a key's handle when any other handle to it
+            // closes, so each read below opens its own.
+            const string shell = @"Directory\Background\shell\";
+            Registry.ClassesRoot.CreateSubKey(shell).Dispose();
+            QuickMenuManager menus = new QuickMenuManager();
+            // As MainWindow names desktop 2's entries.
+            string[] perDesktop = { $"{DGMCommand.s1nextpaper + 1}", $"{DGMCommand.s1deletepaper + 1}", $"{DGMCommand.s1favpapper + 1}" };
+
+            Assert.True(menus.SetOpenPaperUi(true));
+            Assert.True(menus.SetMenuCommand(true, "favoritepapper", "收藏当前壁纸", "Q"));
+            foreach (string command in perDesktop) Assert.True(menus.SetMenuCommand(true, command, command, "B"));
+            menus.GetPaperMenus();
+
+            Assert.True(menus.openpaperui && menus.favoritepapper && menus.snextpaper && menus.sdeletepaper && menus.sfavoritepapper);
+            Assert.False(menus.nextpaper || menus.deletepaper);
+            using (RegistryKey entry = Registry.ClassesRoot.OpenSubKey(shell + "s2favpapper"))
+            {
+                Assert.Equal("s2favpapper(&B)", entry.GetValue(""));
+                Assert.EndsWith("DGMQuickMenuCommand.exe", (string)entry.GetValue("icon"));
+                Assert.Equal(entry.GetValue("icon") + " s2favpapper", entry.OpenSubKey("command").GetValue(""));
+            }
+            using (RegistryKey entry = Registry.ClassesRoot.OpenSubKey(shell + "openpaperui")) Assert.EndsWith("DGMController.exe", (string)entry.GetValue("icon"));
+
+            Assert.True(menus.SetOpenPaperUi(false));
+            Assert.True(menus.SetMenuCommand(false, "favoritepapper", "收藏当前壁纸"));
+            foreach (string command in perDesktop) Assert.True(menus.SetMenuCommand(false, command, command));
+            menus.GetPaperMenus();
+            Assert.False(menus.openpaperui || menus.favoritepapper || menus.snextpaper || menus.sdeletepaper || menus.sfavoritepapper);
+            using (RegistryKey entries = Registry.ClassesRoot.OpenSubKey(shell)) Assert.Empty(entries.GetSubKeyNames());
+        }
+
+        [Fact]
         public void QuickMenuCommandExitsQuietlyWithNoInstalledService()
         {
             using Desk desk = new Desk();

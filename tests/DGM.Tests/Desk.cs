@@ -41,7 +41,7 @@ namespace DGM.Tests
         /// </summary>
         public string Picture(string name, int width = 320, int height = 180)
         {
-            string path = Path.Combine(this.Pictures, name);
+            string path = Path.GetFullPath(Path.Combine(this.Pictures, name));
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             using Bitmap bitmap = new Bitmap(width, height);
             bitmap.Save(path, Path.GetExtension(path) == ".jpg" ? ImageFormat.Jpeg : Path.GetExtension(path) == ".bmp" ? ImageFormat.Bmp : ImageFormat.Png);
