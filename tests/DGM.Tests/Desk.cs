@@ -89,6 +89,6 @@ namespace DGM.Tests
 
         public void Command(DGMCommand command) => this.OnCustomCommand((int)command);
 
-        public void Stop() => this.OnStop();
+        public new void Stop() => this.OnStop();
     }
 }
