@@ -9,11 +9,7 @@ namespace System.Management
 {
     public enum ImpersonationLevel
     {
-        Default,
-        Anonymous,
-        Identify,
-        Impersonate,
-        Delegate
+        Impersonate = 3
     }
 
     public class ConnectionOptions
@@ -48,7 +44,6 @@ namespace System.Management
 
         public object this[string propertyName]
         {
-            get => this.Properties[propertyName];
             set => this.Properties[propertyName] = value;
         }
     }
@@ -64,16 +59,13 @@ namespace System.Management
 
         public ManagementBaseObject GetMethodParameters(string methodName) => new ManagementBaseObject();
 
-        public ManagementBaseObject InvokeMethod(string methodName, ManagementBaseObject inParameters, object options)
+        public void InvokeMethod(string methodName, ManagementBaseObject inParameters, object options)
         {
             Match service = Regex.Match(this.path.Path, @"^Win32_Service\.Name='(.*)'$");
             if (!service.Success || methodName != "Change") throw new NotSupportedException(this.path.Path + "." + methodName);
             Dictionary<string, string> record = ServiceRecords.Load(service.Groups[1].Value) ?? throw new InvalidOperationException("Not found: " + this.path.Path);
             foreach (KeyValuePair<string, object> parameter in inParameters.Properties) record[parameter.Key] = $"{parameter.Value}";
             ServiceRecords.Save(service.Groups[1].Value, record);
-            ManagementBaseObject result = new ManagementBaseObject();
-            result["ReturnValue"] = 0u;
-            return result;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace ServiceManager
 {
     public static class ServiceRecords
     {
-        public static string Folder => Environment.GetEnvironmentVariable("DGM_SERVICES") ?? Path.Combine(Path.GetTempPath(), "dgm-services");
+        private static string Folder => Environment.GetEnvironmentVariable("DGM_SERVICES") ?? Path.Combine(Path.GetTempPath(), "dgm-services");
 
         public static string[] Names()
         {
