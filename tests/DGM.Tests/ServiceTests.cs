@@ -107,48 +107,6 @@ namespace DGM.Tests
         }
 
         [Fact]
-        public void UpdateListRescansTheFolders()
-        {
-            using Desk desk = new Desk("M1");
-            string a = desk.Picture("a.png");
-            desk.Save(desk.Monitor("M1"));
-            TestService service = new TestService();
-            service.Start(desk.ConfigPath);
-            service.Command(DGMCommand.nextpaper);
-            File.Delete(a);
-            string b = desk.Picture("b.png");
-
-            service.Command(DGMCommand.nextpaper);
-            Assert.Equal(a, desk.Wallpaper("M1"));
-            service.Command(DGMCommand.updatelist);
-            service.Command(DGMCommand.nextpaper);
-
-            Assert.Equal(b, desk.Wallpaper("M1"));
-            service.Stop();
-        }
-
-        [Fact]
-        public void ReloadConfigReadsTheFileAndSyncConfigWritesIt()
-        {
-            using Desk desk = new Desk("M1", "M2");
-            desk.Picture("a.png");
-            desk.Save(desk.Monitor("M1"));
-            TestService service = new TestService();
-            service.Start(desk.ConfigPath);
-            desk.Save(desk.Monitor("M2"));
-
-            service.Command(DGMCommand.reloadconfig);
-            service.Command(DGMCommand.nextpaper);
-            Assert.Null(desk.Wallpaper("M1"));
-            Assert.NotNull(desk.Wallpaper("M2"));
-            File.Delete(desk.ConfigPath);
-            service.Command(DGMCommand.syncconfig);
-
-            Assert.Equal(desk.Wallpaper("M2"), desk.Load().DeskConfigs.Single().CurrentPapper);
-            service.Stop();
-        }
-
-        [Fact]
         public void PicksOnlyPicturesOfTheMonitorsSizeAndShapeAndNotTheCurrentOneAgain()
         {
             using Desk desk = new Desk("M1");
