@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Resources;
+using System.Xml.Linq;
 using DGMController;
 using DGMServer;
 using Microsoft.Win32;
@@ -61,6 +64,16 @@ namespace DGM.Tests
             p.WaitForExit();
             Assert.Equal(0, p.ExitCode);
             return output;
+        }
+
+        [Fact]
+        public void TheStartPageIsCompiledWhereAppXamlsStartupUriLooks()
+        {
+            string startup = (string)XDocument.Load(Path.Combine(Folder, "App.xaml")).Root.Attribute("StartupUri");
+            using Stream resources = typeof(QuickMenuManager).Assembly.GetManifestResourceStream("DGMController.g.resources");
+            using ResourceReader pages = new ResourceReader(resources);
+
+            Assert.Contains(Path.ChangeExtension(startup, ".baml").ToLowerInvariant(), pages.Cast<DictionaryEntry>().Select(x => (string)x.Key));
         }
 
         [Fact]
