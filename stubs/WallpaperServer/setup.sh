@@ -11,5 +11,7 @@ if [ ! -f "$folder/cert.pem" ]; then
     openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj "/CN=wallpaper.example" \
         -addext "subjectAltName=DNS:files.wallpaper.example,DNS:store.wallpaper.example" \
         -keyout "$folder/key.pem" -out "$folder/cert.pem" 2>/dev/null
+    # Mono's store names a certificate by its subject's hash: drop one trusted before under it.
+    rm -f "${XDG_CONFIG_HOME:-$HOME/.config}/.mono/new-certs/Trust/$(openssl x509 -in "$folder/cert.pem" -noout -subject_hash).0"
 fi
 cert-sync --user --quiet "$folder/cert.pem"
