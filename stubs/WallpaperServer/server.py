@@ -44,8 +44,6 @@ class Handler(BaseHTTPRequestHandler):
             width, height = int(query["w"][0]), int(query["h"][0])
         except (KeyError, ValueError):
             return self.send_error(400, "w and h must be numbers")
-        if not (0 < width <= 16384 and 0 < height <= 16384):
-            return self.send_error(400, "w and h must be 1 to 16384")
         body = png(width, height, [random.randrange(256) for _ in range(3)])
         self.send_response(200)
         self.send_header("Content-Type", "image/png")

@@ -4,7 +4,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using DGMServer;
-using Newtonsoft.Json;
 using Xunit;
 
 // The stand-ins take their folders from the environment, which every test sets anew.
@@ -66,7 +65,7 @@ namespace DGM.Tests
 
         public void Save(params DesktopConfig[] monitors) => new DGMConfig { DeskConfigs = monitors }.SaveTo(this.ConfigPath);
 
-        public DGMConfig Load() => JsonConvert.DeserializeObject<DGMConfig>(File.ReadAllText(this.ConfigPath));
+        public DGMConfig Load() => DGMConfig.LoadFrom(this.ConfigPath);
 
         /// <summary>
         /// The wallpaper that the stand-in desktop records for a monitor, or null.
