@@ -93,8 +93,11 @@ namespace DGM.Tests
         public void QuickMenuCommandsReachTheRunningService()
         {
             using Desk desk = new Desk("M1", "M2");
-            foreach (string name in new[] { "a.png", "b.png", "c.png", "d.png", "e.png", "f.png" }) desk.Picture(name);
-            new DGMConfig { DeskConfigs = new[] { desk.Monitor("M1"), desk.Monitor("M2") } }.SaveTo(DefConfig);
+            // Each monitor has its own pictures, so that neither picks the other's.
+            foreach (string name in new[] { "a.png", "b.png", "c.png", "../own/d.png", "../own/e.png" }) desk.Picture(name);
+            DesktopConfig monitor1 = desk.Monitor("M1");
+            monitor1.DirPaths = new[] { Path.Combine(desk.Root, "own") };
+            new DGMConfig { DeskConfigs = new[] { monitor1, desk.Monitor("M2") } }.SaveTo(DefConfig);
             Install();
             using DGMSController controller = DGMSController.FindServer();
             Assert.True(controller.Start());
