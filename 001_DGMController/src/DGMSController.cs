@@ -16,12 +16,20 @@ namespace DGMController
             this.DGMSService = service;
         }
 
-        public bool IsRunning => this.DGMSService.Status == ServiceControllerStatus.Running || this.DGMSService.Status == ServiceControllerStatus.StartPending;
+        public bool IsRunning
+        {
+            get
+            {
+                this.DGMSService.Refresh();
+                return this.DGMSService.Status == ServiceControllerStatus.Running || this.DGMSService.Status == ServiceControllerStatus.StartPending;
+            }
+        }
 
         public bool Start()
         {
             try
             {
+                this.DGMSService.Refresh();
                 if (this.DGMSService.Status != ServiceControllerStatus.Stopped)
                 {
                     return true;
@@ -41,6 +49,7 @@ namespace DGMController
         {
             try
             {
+                this.DGMSService.Refresh();
                 if (this.DGMSService.Status == ServiceControllerStatus.Stopped || this.DGMSService.Status == ServiceControllerStatus.StopPending)
                 {
                     return true;
@@ -217,7 +226,7 @@ namespace DGMController
         {
             string installUtilPath = AppDomain.CurrentDomain.BaseDirectory + "\\InstallUtil.exe";
 
-            string param = AppDomain.CurrentDomain.BaseDirectory + "\\DGMServer.exe";
+            string param = "\"" + AppDomain.CurrentDomain.BaseDirectory + "\\DGMServer.exe\"";
 
             DGMSController.RunProcess(installUtilPath, param, message);
         }
@@ -226,7 +235,7 @@ namespace DGMController
         {
             string installUtilPath = AppDomain.CurrentDomain.BaseDirectory + "\\InstallUtil.exe";
 
-            string param = "-u " + AppDomain.CurrentDomain.BaseDirectory + "\\DGMServer.exe";
+            string param = "-u \"" + AppDomain.CurrentDomain.BaseDirectory + "\\DGMServer.exe\"";
 
             DGMSController.RunProcess(installUtilPath, param, message);
         }

@@ -41,7 +41,7 @@ namespace DGMController
             }
 
             // Binds a copy of the favourites so the list redraws when items are removed.
-            // BDelFav_Click writes that copy back to Config and saves it.
+            // BDelFav_Click removes a path from both and saves Config.
             this.LbFavs.ItemsSource =
                 this.Config.FavoritePappers == null ?
                 new System.ComponentModel.BindingList<string>() :
@@ -288,9 +288,9 @@ namespace DGMController
             if (this.LbFavs.ItemsSource is System.ComponentModel.BindingList<string> src)
             {
                 src.Remove(str);
-                // Only the first matching path is removed, and the new list replaces the stored
-                // favourites.
-                this.Config.FavoritePappers = src.ToArray();
+                // The path leaves the config's own favourites, which may hold more than the bound
+                // copy, such as one added while the service was stopped.
+                this.Config.FavoritePappers = this.Config.FavoritePappers.Where(x => x != str).ToArray();
                 this.Config.SaveTo(this.DefConfigPath);
             }
         }

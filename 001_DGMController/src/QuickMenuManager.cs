@@ -118,13 +118,15 @@ namespace DGMController
 
         public void CreateRightMenu(RegistryKey rk, string name, string menustr, string exepath, string param)
         {
-            RegistryKey curMeunuKey = rk.CreateSubKey(name);
+            using RegistryKey curMeunuKey = rk.CreateSubKey(name);
 
             curMeunuKey.SetValue("", menustr);
 
             curMeunuKey.SetValue("icon", exepath);
 
-            curMeunuKey.CreateSubKey("command", true).SetValue("", exepath + " " + param);
+            using RegistryKey commandKey = curMeunuKey.CreateSubKey("command", true);
+
+            commandKey.SetValue("", "\"" + exepath + "\" " + param);
         }
 
         public void DelRightMenu(RegistryKey rk)

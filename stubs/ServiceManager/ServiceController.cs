@@ -30,22 +30,28 @@ namespace System.ServiceProcess
 
         public string DisplayName { get; }
 
+        private ServiceControllerStatus? status;
+
+        /// <summary>
+        /// Read on first use and kept until Refresh, as Windows' is.
+        /// </summary>
+        public ServiceControllerStatus Status => this.status ?? (this.status = this.Query()).Value;
+
+        public void Refresh() => this.status = null;
+
         /// <summary>
         /// Running while the host answers on its port.
         /// </summary>
-        public ServiceControllerStatus Status
+        private ServiceControllerStatus Query()
         {
-            get
+            try
             {
-                try
-                {
-                    this.Send(null);
-                    return ServiceControllerStatus.Running;
-                }
-                catch (InvalidOperationException)
-                {
-                    return ServiceControllerStatus.Stopped;
-                }
+                this.Send(null);
+                return ServiceControllerStatus.Running;
+            }
+            catch (InvalidOperationException)
+            {
+                return ServiceControllerStatus.Stopped;
             }
         }
 
@@ -61,7 +67,7 @@ namespace System.ServiceProcess
         /// </summary>
         public void Start(string[] args)
         {
-            if (this.Status == ServiceControllerStatus.Running) throw new InvalidOperationException("The service is already running.");
+            if (this.Query() == ServiceControllerStatus.Running) throw new InvalidOperationException("The service is already running.");
             string arguments = string.Join(" ", new[] { this.ServiceName }.Concat(args).Select(x => "\"" + x + "\""));
             using Process host = Process.Start(new ProcessStartInfo(typeof(ServiceController).Assembly.Location, arguments)
             {
@@ -72,7 +78,7 @@ namespace System.ServiceProcess
             });
             for (int i = 0; i < 300 && !host.HasExited; i++)
             {
-                if (this.Status == ServiceControllerStatus.Running) return;
+                if (this.Query() == ServiceControllerStatus.Running) return;
                 Thread.Sleep(100);
             }
             throw new InvalidOperationException("The service did not start.");

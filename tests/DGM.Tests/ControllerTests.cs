@@ -27,11 +27,11 @@ namespace DGM.Tests
         /// Installs (or with -u removes) the service through DGMSController in an AppDomain based on
         /// the program folder with its trailing separator, as the programs' own are; the test
         /// runner's lacks it, and Mono reads the "\\" that DGMSController puts before
-        /// InstallUtil's argument as an escape. Returns what InstallUtil printed.
+        /// InstallUtil.exe as an escape. Returns what InstallUtil printed.
         /// </summary>
-        private static string[] Install(bool uninstall = false)
+        private static string[] Install(bool uninstall = false, string folder = null)
         {
-            AppDomain domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = Folder });
+            AppDomain domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = folder ?? Folder });
             try
             {
                 domain.SetData("uninstall", uninstall);
@@ -80,12 +80,18 @@ namespace DGM.Tests
         public void InstallUtilListsTheServiceWithDesktopInteractAndUninstallRemovesIt()
         {
             using Desk desk = new Desk();
-            string[] lines = Install();
+            // The programs stand in a folder whose path holds a space.
+            string programs = Path.Combine(desk.Root, "Program Files") + "/";
+            Directory.CreateDirectory(programs);
+            foreach (string file in Directory.GetFiles(Folder)) File.Copy(file, programs + Path.GetFileName(file));
+            string[] lines = Install(folder: programs);
 
             Assert.Contains(lines, x => x?.Contains("DGM壁纸切换服务") == true);
             using (DGMSController found = DGMSController.FindServer()) Assert.NotNull(found);
-            Assert.Contains("DesktopInteract=True", File.ReadAllLines(Path.Combine(desk.Root, "services", "DGM壁纸切换服务.service")));
-            Install(uninstall: true);
+            string[] record = File.ReadAllLines(Path.Combine(desk.Root, "services", "DGM壁纸切换服务.service"));
+            Assert.Contains("DesktopInteract=True", record);
+            Assert.Contains("Path=" + Path.GetFullPath(programs + "DGMServer.exe"), record);
+            Install(uninstall: true, folder: programs);
             Assert.Null(DGMSController.FindServer());
         }
 
@@ -174,6 +180,13 @@ namespace DGM.Tests
                 Assert.Equal(desk.Pictures, Path.GetDirectoryName(desk.Wallpaper("M1")));
                 Assert.True(controller.Stop());
                 Assert.False(controller.IsRunning);
+
+                // Started and stopped elsewhere, as from the service manager.
+                using (DGMSController other = DGMSController.FindServer()) Assert.True(other.Start());
+                Assert.True(controller.IsRunning);
+                using (DGMSController other = DGMSController.FindServer()) Assert.True(other.Stop());
+                Assert.True(controller.Start());
+                Assert.True(controller.IsRunning);
             }
             finally
             {
@@ -204,7 +217,7 @@ namespace DGM.Tests
             {
                 Assert.Equal("s2favpapper(&B)", entry.GetValue(""));
                 Assert.EndsWith("DGMQuickMenuCommand.exe", (string)entry.GetValue("icon"));
-                Assert.Equal(entry.GetValue("icon") + " s2favpapper", entry.OpenSubKey("command").GetValue(""));
+                Assert.Equal("\"" + entry.GetValue("icon") + "\" s2favpapper", entry.OpenSubKey("command").GetValue(""));
             }
             using (RegistryKey entry = Registry.ClassesRoot.OpenSubKey(shell + "openpaperui")) Assert.EndsWith("DGMController.exe", (string)entry.GetValue("icon"));
 
