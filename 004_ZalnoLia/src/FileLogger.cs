@@ -103,11 +103,11 @@ namespace ZalnoLia
                 else
                 {
                     // A line that does not parse is a continuation, such as a stack trace, and
-                    // gets appended to the previous entry.
+                    // gets appended to the previous entry, or stands alone when none comes first.
                     var preline = LogLines.LastOrDefault();
                     preline.Content += temp;
                     // LogLine is a struct, so the edited copy must replace the stored entry.
-                    LogLines.RemoveAt(LogLines.Count - 1);
+                    if (LogLines.Count > 0) LogLines.RemoveAt(LogLines.Count - 1);
                     LogLines.Add(preline);
                 }
             }

@@ -47,6 +47,10 @@ namespace ZalnoLia
             {
                 ind += rd;
             }
+            if (ind < len)
+            {
+                throw new Exception("连接已断开");
+            }
             return bts;
         }
 
@@ -91,6 +95,10 @@ namespace ZalnoLia
                 {
                     ms.Write(buf, 0, rd);
                 }
+                if (ms.Length < len)
+                {
+                    throw new Exception("连接已断开");
+                }
                 return ms.ToArray();
             }
         }
@@ -98,8 +106,14 @@ namespace ZalnoLia
         public static void ClearReceive(this Socket client, char ch)
         {
             Byte[] bb = new Byte[1];
-            while (client.Receive(bb, SocketFlags.None) < 1 || bb[0] != ch)
+            int rd;
+            while ((rd = client.Receive(bb, SocketFlags.None)) < 1 || bb[0] != ch)
             {
+                // Receive gives 0 only once the peer has closed the connection.
+                if (rd < 1)
+                {
+                    throw new Exception("连接已断开");
+                }
                 Thread.Sleep(10);
             }
         }

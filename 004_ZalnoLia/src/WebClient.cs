@@ -38,7 +38,7 @@ namespace ZalnoLia
             srcdatas = null;
             try
             {
-                var res = client.GetAsync(uri).Result;
+                var res = client.GetAsync(uri).Result.EnsureSuccessStatusCode();
                 srcdatas = res.Content.ReadAsByteArrayAsync().Result;
                 return true;
             }

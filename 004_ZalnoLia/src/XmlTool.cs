@@ -77,6 +77,12 @@ namespace ZalnoLia
                 catch (UriFormatException)
                 {
                 }
+#if NETFRAMEWORK
+                // A line that is no whole element, such as a lone opening or closing tag.
+                catch (XmlSyntaxException)
+                {
+                }
+#endif
             }
             urls = su.ToArray();
             return true;

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ZalnoLia.Tests
@@ -53,6 +54,20 @@ namespace ZalnoLia.Tests
             Assert.Equal("ok", this.server.ReceiveObject());
             Assert.Equal("参数长度错误", Assert.Throws<Exception>(() => this.server.ReceiveObject()).Message);
             Assert.Throws<Exception>(() => this.server.ReceiveObject());
+        }
+
+        [Fact]
+        public void ReceiveObjectFailsOnceThePeerHasClosed()
+        {
+            // Five of the ten bytes announced, then the peer closes.
+            this.client.Send(new byte[] { (byte)'#', 0, 0, 0, 10, 0, 0, 0, 10 });
+            this.client.Send(Encoding.ASCII.GetBytes("hello"));
+            this.client.Client.Shutdown(SocketShutdown.Send);
+
+            Assert.Equal("连接已断开", Assert.Throws<Exception>(() => this.server.ReceiveObject()).Message);
+            Task<Exception> next = Task.Run(() => Record.Exception(() => this.server.ReceiveObject()));
+            Assert.True(next.Wait(5000));
+            Assert.Equal("连接已断开", next.Result.Message);
         }
     }
 }

@@ -49,6 +49,8 @@ namespace ZalnoLia.Tests
             Assert.Null(data);
             Assert.Equal(-1, client.GetWebFileSize(closed));
             Assert.Equal(string.Empty, client.PostJsonString(closed, "{}"));
+            using LocalServer missing = new LocalServer("no such file", 404);
+            Assert.False(client.DownLoadDatas(missing.Uri, out _));
         }
     }
 }

@@ -31,6 +31,8 @@ namespace ZalnoLia.Tests
             Assert.True("<loc>https://site.example/a</loc>\r\n<loc>site.example/b</loc>\n<loc>c.html</loc>\n<loc>http://[bad</loc>".TryGetUrls(Site, out string[] urls));
 
             Assert.Equal(new[] { "https://site.example/a", "https://site.example/b", "https://site.example/maps/c.html" }, urls);
+            Assert.True("<urlset>\n<url>\n<loc>/d</loc>\n</url>\n</urlset>\n".TryGetUrls(Site, out string[] sitemap));
+            Assert.Equal(new[] { "https://site.example/d" }, sitemap);
         }
 
         [Fact]
