@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.ServiceProcess;
 using System.Text;
 using WindowsAPI;
@@ -53,8 +54,9 @@ namespace DGMServer
 
         /// <summary>
         /// Exceptions from any command are swallowed, so a bad command or a failed file delete does
-        /// not stop the service.
+        /// not stop the service. Commands and ticks run one at a time.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected override void OnCustomCommand(int command)
         {
             try { 
@@ -99,7 +101,7 @@ namespace DGMServer
                             // moved off it.
                             string ddpa = item.CurrentPapper;
                             this.SetToNextPapper(item);
-                            if (System.IO.File.Exists(ddpa)) System.IO.File.Delete(ddpa);
+                            if (item.CurrentPapper != ddpa && System.IO.File.Exists(ddpa)) System.IO.File.Delete(ddpa);
                         };
                         break;
                     case DGMCommand.s1deletepaper:
@@ -116,7 +118,7 @@ namespace DGMServer
                         if (dpe < this.Config.DeskConfigs.Length) {
                             string sddpa = this.Config.DeskConfigs[dpe].CurrentPapper;
                             this.SetToNextPapper(this.Config.DeskConfigs[dpe]);
-                            if (System.IO.File.Exists(sddpa)) System.IO.File.Delete(sddpa);
+                            if (this.Config.DeskConfigs[dpe].CurrentPapper != sddpa && System.IO.File.Exists(sddpa)) System.IO.File.Delete(sddpa);
                         };
                         break;
                     case DGMCommand.favoritepapper:
@@ -148,6 +150,7 @@ namespace DGMServer
             base.OnCustomCommand(command);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void TmDGManager_Tick(object sender, EventArgs e)
         {
             try
@@ -196,7 +199,7 @@ namespace DGMServer
             if (cfg.Pappers.Count < 1) return null;
             // RngGenerator 4 bytes random number
             var data = new byte[4];
-            new System.Security.Cryptography.RNGCryptoServiceProvider().GetBytes(data);
+            using (var rng = new System.Security.Cryptography.RNGCryptoServiceProvider()) rng.GetBytes(data);
             // Seeds a fresh Random from four crypto bytes on every pick.
             string newpapp = cfg.Pappers.ElementAt(new Random(BitConverter.ToInt32(data, 0)).Next(cfg.Pappers.Count));
             // Missing files leave the list before retrying, and an empty list ends the recursion
@@ -207,7 +210,18 @@ namespace DGMServer
                 return this.GetNextPapper(cfg);
             }
             float offer = 0.35f;
-            using (Image img = Image.FromFile(newpapp)) {
+            Image img;
+            try
+            {
+                img = Image.FromFile(newpapp);
+            }
+            catch (OutOfMemoryException)
+            {
+                // Not a picture that GDI+ can read: skipped like a rejected one.
+                cfg.Pappers.Remove(newpapp);
+                return this.GetNextPapper(cfg);
+            }
+            using (img) {
                 // Example: for a 1920x1080 screen cx is 1.78. A 2560x1440 image must have a width
                 // of 1248–2592 and a height of 702–1458, and its ratio of 1.78 gives cx/px 1.0, so
                 // it passes. A 1080x1080 image gives 1.78 and fails. Max(…,1) avoids dividing by
@@ -220,8 +234,10 @@ namespace DGMServer
                     img.Height <= cfg.MinHight + cfg.MinHight * offer && 
                     img.Height >= cfg.MinHight - cfg.MinHight * offer && bsame))
                 {
-                    // Rejected images are skipped until the next rescan.
+                    // Rejected images are skipped until the next rescan, and let go before the
+                    // next pick.
                     cfg.Pappers.Remove(newpapp);
+                    img.Dispose();
                     return this.GetNextPapper(cfg);
                 }
             }
