@@ -205,6 +205,8 @@ namespace DGM.Tests
             QuickMenuManager menus = new QuickMenuManager();
             // As MainWindow names desktop 2's entries.
             string[] perDesktop = { $"{DGMCommand.s1nextpaper + 1}", $"{DGMCommand.s1deletepaper + 1}", $"{DGMCommand.s1favpapper + 1}" };
+            // Entries that a failed run left behind would be kept as they are.
+            foreach (string entry in perDesktop.Concat(new[] { "openpaperui", "favoritepapper" })) Registry.ClassesRoot.DeleteSubKeyTree(shell + entry, false);
 
             Assert.True(menus.SetOpenPaperUi(true));
             Assert.True(menus.SetMenuCommand(true, "favoritepapper", "收藏当前壁纸", "Q"));
