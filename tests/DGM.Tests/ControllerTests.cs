@@ -25,9 +25,8 @@ namespace DGM.Tests
 
         /// <summary>
         /// Installs (or with -u removes) the service through DGMSController in an AppDomain based on
-        /// the program folder with its trailing separator, as the programs' own are; the test
-        /// runner's lacks it, and Mono reads the "\\" that DGMSController puts before
-        /// InstallUtil.exe as an escape. Returns what InstallUtil printed.
+        /// the given program folder (this one by default), as a controller run from there does.
+        /// Returns what InstallUtil printed.
         /// </summary>
         private static string[] Install(bool uninstall = false, string folder = null)
         {
