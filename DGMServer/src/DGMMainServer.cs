@@ -60,8 +60,7 @@ namespace DGMServer
         protected override void OnCustomCommand(int command)
         {
             try { 
-                DGMCommand dGMCommand = (DGMCommand)command;
-                switch (dGMCommand)
+                switch ((DGMCommand)command)
                 {
                     case DGMCommand.syncconfig: 
                         this.Config.SaveTo(this.cfgpath);
@@ -89,19 +88,18 @@ namespace DGMServer
                     case DGMCommand.s7nextpaper:
                     case DGMCommand.s8nextpaper:
                     case DGMCommand.s9nextpaper:
-                        // s1nextpaper is 129, so s1 maps to index 0 and s9 to index 8. Per-screen
-                        // commands ignore Enabled.
-                        int se = command - 129;
-                        if (se < this.Config.DeskConfigs.Length) this.SetToNextPapper(this.Config.DeskConfigs[se]);
+                        // s1 maps to index 0 and s9 to index 8. Per-screen commands ignore Enabled.
+                        int nextindex = command - (int)DGMCommand.s1nextpaper;
+                        if (nextindex < this.Config.DeskConfigs.Length) this.SetToNextPapper(this.Config.DeskConfigs[nextindex]);
                         break;
                     case DGMCommand.deletepaper:
                         foreach (DesktopConfig item in this.Config.DeskConfigs.Where(x => x.Enabled)) {
                             // Takes the path before switching, because SetToNextPapper overwrites
                             // CurrentPapper. The file is deleted only after the wallpaper has
                             // moved off it.
-                            string ddpa = item.CurrentPapper;
+                            string oldpapper = item.CurrentPapper;
                             this.SetToNextPapper(item);
-                            if (item.CurrentPapper != ddpa && System.IO.File.Exists(ddpa)) System.IO.File.Delete(ddpa);
+                            if (item.CurrentPapper != oldpapper && System.IO.File.Exists(oldpapper)) System.IO.File.Delete(oldpapper);
                         };
                         break;
                     case DGMCommand.s1deletepaper:
@@ -113,12 +111,12 @@ namespace DGMServer
                     case DGMCommand.s7deletepaper:
                     case DGMCommand.s8deletepaper:
                     case DGMCommand.s9deletepaper:
-                        // s1deletepaper is 145, so s1 maps to index 0.
-                        int dpe = command - 145;
-                        if (dpe < this.Config.DeskConfigs.Length) {
-                            string sddpa = this.Config.DeskConfigs[dpe].CurrentPapper;
-                            this.SetToNextPapper(this.Config.DeskConfigs[dpe]);
-                            if (this.Config.DeskConfigs[dpe].CurrentPapper != sddpa && System.IO.File.Exists(sddpa)) System.IO.File.Delete(sddpa);
+                        // s1 maps to index 0.
+                        int deleteindex = command - (int)DGMCommand.s1deletepaper;
+                        if (deleteindex < this.Config.DeskConfigs.Length) {
+                            string oldpapper = this.Config.DeskConfigs[deleteindex].CurrentPapper;
+                            this.SetToNextPapper(this.Config.DeskConfigs[deleteindex]);
+                            if (this.Config.DeskConfigs[deleteindex].CurrentPapper != oldpapper && System.IO.File.Exists(oldpapper)) System.IO.File.Delete(oldpapper);
                         };
                         break;
                     case DGMCommand.favoritepapper:
@@ -135,9 +133,9 @@ namespace DGMServer
                     case DGMCommand.s7favpapper:
                     case DGMCommand.s8favpapper:
                     case DGMCommand.s9favpapper:
-                        // s1favpapper is 161, so s1 maps to index 0.
-                        int fvpe = command - 161;
-                        if (fvpe < this.Config.DeskConfigs.Length) this.Config.SetFavorite(this.Config.DeskConfigs[fvpe].CurrentPapper);
+                        // s1 maps to index 0.
+                        int favindex = command - (int)DGMCommand.s1favpapper;
+                        if (favindex < this.Config.DeskConfigs.Length) this.Config.SetFavorite(this.Config.DeskConfigs[favindex].CurrentPapper);
                         break;
                     default:
                         break;
@@ -174,15 +172,15 @@ namespace DGMServer
         private void SetToNextPapper(DesktopConfig cfg) { 
             if (cfg.Pappers.Count < 1) this.UpdatePappers(cfg);
             if (cfg.UseNetPapper) {
-                string ndpptc = this.DownloadPapper(cfg);
-                if (ndpptc != null)
+                string netpapper = this.DownloadPapper(cfg);
+                if (netpapper != null)
                 {
-                    this.SetNewPapper(cfg, ndpptc);
+                    this.SetNewPapper(cfg, netpapper);
                     return;
                 } 
             }
-            string netnpnewp = this.GetNextPapper(cfg);
-            if (netnpnewp != null) this.SetNewPapper(cfg, netnpnewp);
+            string localpapper = this.GetNextPapper(cfg);
+            if (localpapper != null) this.SetNewPapper(cfg, localpapper);
         }
 
         private void SetNewPapper(DesktopConfig cfg, string nph) {  
@@ -227,7 +225,7 @@ namespace DGMServer
                 // it passes. A 1080x1080 image gives 1.78 and fails. Max(…,1) avoids dividing by
                 // zero.
                 float cx = cfg.MinWidth / (float)Math.Max(cfg.MinHight, 1);
-                float px = (float)img.Width / (float)img.Height;
+                float px = img.Width / (float)img.Height;
                 bool bsame = ((cx < 1 && px < 1) || (cx > 1 && px > 1)) && ((cx / px) < 1.35) && (cx / px) > 0.65;
                 if (!(img.Width <= cfg.MinWidth + cfg.MinWidth * offer && 
                     img.Width >= cfg.MinWidth - cfg.MinWidth * offer && 
