@@ -1,3 +1,4 @@
+using DGMServer;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -72,7 +73,7 @@ namespace DGMController
         {
             try
             {
-                this.DGMSService.ExecuteCommand(128);
+                this.DGMSService.ExecuteCommand((int)DGMCommand.nextpaper);
 
                 return true;
             }
@@ -89,7 +90,7 @@ namespace DGMController
         {
             try
             {
-                this.DGMSService.ExecuteCommand(129 + (screen % 9));
+                this.DGMSService.ExecuteCommand((int)DGMCommand.s1nextpaper + (screen % 9));
 
                 return true;
             }
@@ -106,7 +107,7 @@ namespace DGMController
         {
             try
             {
-                this.DGMSService.ExecuteCommand(144);
+                this.DGMSService.ExecuteCommand((int)DGMCommand.deletepaper);
 
                 return true;
             }
@@ -123,7 +124,7 @@ namespace DGMController
         {
             try
             {
-                this.DGMSService.ExecuteCommand(145 + (screen % 9));
+                this.DGMSService.ExecuteCommand((int)DGMCommand.s1deletepaper + (screen % 9));
 
                 return true;
             }
@@ -140,7 +141,7 @@ namespace DGMController
         {
             try
             {
-                this.DGMSService.ExecuteCommand(160);
+                this.DGMSService.ExecuteCommand((int)DGMCommand.favoritepapper);
 
                 return true;
             }
@@ -157,7 +158,7 @@ namespace DGMController
         {
             try
             {
-                this.DGMSService.ExecuteCommand(161 + (screen % 9));
+                this.DGMSService.ExecuteCommand((int)DGMCommand.s1favpapper + (screen % 9));
 
                 return true;
             }
@@ -171,7 +172,7 @@ namespace DGMController
         {
             try
             {
-                this.DGMSService.ExecuteCommand(177);
+                this.DGMSService.ExecuteCommand((int)DGMCommand.reloadconfig);
 
                 return true;
             }
@@ -188,7 +189,7 @@ namespace DGMController
         {
             try
             {
-                this.DGMSService.ExecuteCommand(178);
+                this.DGMSService.ExecuteCommand((int)DGMCommand.syncconfig);
 
                 return true;
             }
@@ -205,7 +206,7 @@ namespace DGMController
         {
             try
             {
-                this.DGMSService.ExecuteCommand(176);
+                this.DGMSService.ExecuteCommand((int)DGMCommand.updatelist);
 
                 return true;
             }

@@ -357,9 +357,9 @@ namespace DGMController
             }
             for (var i = 0; i < this.Config.DeskConfigs.Length; i++)
             {
-                // The key letter is 'A' + i (65 is 'A'), so desktop index 2 gets "C". This relies
+                // The key letter is 'A' + i, so desktop index 2 gets "C". This relies
                 // on the s1favpapper members being consecutive.
-                this.MenuManager.SetMenuCommand(this.CbPerFav.IsChecked == true, Enum.GetName(typeof(DGMServer.DGMCommand), DGMServer.DGMCommand.s1favpapper + i), $"收藏桌面{i + 1}的壁纸", $"{(char)(i + 65)}");
+                this.MenuManager.SetMenuCommand(this.CbPerFav.IsChecked == true, Enum.GetName(typeof(DGMServer.DGMCommand), DGMServer.DGMCommand.s1favpapper + i), $"收藏桌面{i + 1}的壁纸", $"{(char)('A' + i)}");
             }
         }
 
