@@ -29,8 +29,7 @@ namespace ZalnoLia
         }
         public void Save()
         {
-            var s = JsonConvert.SerializeObject(this);
-            File.WriteAllText(ConfigSavePath, s);
+            File.WriteAllText(ConfigSavePath, JsonConvert.SerializeObject(this));
         }
     }
 }

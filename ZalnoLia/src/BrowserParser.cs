@@ -117,7 +117,7 @@ namespace ZalnoLia
             if (systemMatches.Count < 1)
                 return null;
             Match systemMatch = null;
-            foreach(Match su in systemMatches.Cast<Match>().ToArray())
+            foreach(Match su in systemMatches)
             {
                
                 // Appending ";" lets the last option match SysOptRegex, which needs a trailing

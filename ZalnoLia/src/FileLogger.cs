@@ -80,9 +80,8 @@ namespace ZalnoLia
                 Content = msg
             };
             LogLines.Add(line);
-            var ss = LogFormater(line);
             // Lines end with "\r\n" whatever the platform.
-            File.AppendAllText(LogFilePath, ss + "\r\n");
+            File.AppendAllText(LogFilePath, LogFormater(line) + "\r\n");
         }
         public void LogMessage(string message) => Log(MsgLevel, message);
         public void LogWarning(string war) => Log(WarningLevel, war);
