@@ -15,8 +15,7 @@ namespace DGMServer
         /// </summary>
         public void SetFavorite(string path)
         {
-            string[] temp = FavoritePappers ?? Array.Empty<string>();
-            FavoritePappers = temp.Union(new string[] { path }).ToArray();
+            FavoritePappers = (FavoritePappers ?? Array.Empty<string>()).Union(new string[] { path }).ToArray();
         }
 
         /// <summary>
@@ -43,8 +42,7 @@ namespace DGMServer
         {
             // A blank path skips saving without any error.
             if (string.IsNullOrWhiteSpace(path)) return;
-            string json = JsonConvert.SerializeObject(this);
-            System.IO.File.WriteAllText(path, json);
+            System.IO.File.WriteAllText(path, JsonConvert.SerializeObject(this));
         }
 
         public static DGMConfig GetDefConfig()
