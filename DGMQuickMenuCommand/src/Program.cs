@@ -16,22 +16,22 @@ namespace DGMQuickMenuCommand
                 return; 
             }
 
-            // 切换下一份报纸，但不包括收藏报纸
+            // 切换下一张壁纸
             if (args.Any(x => x == "nextpaper"))
             {
                 controller.SwitchToNextPaper();
             }
-            // 删除当前报纸
+            // 删除当前壁纸
             else if (args.Any(x => x == "deletepaper"))
             {
                 controller.DeletePaper();
             }
-            // 收藏当前报纸
+            // 收藏当前壁纸
             else if (args.Any(x => x == "favoritepapper"))
             {
                 controller.SetFavorite();
             }
-            // 切换第n份报纸，但不包括收藏报纸
+            // 切换第n个桌面的壁纸
             else
             {
                 // The pattern is not anchored, so it matches anywhere inside the argument.
@@ -43,7 +43,7 @@ namespace DGMQuickMenuCommand
                     int index = symbol.First(x => x.IsNumber()) - '1';
                     controller.SwitchToNextPaper(index);
                 }
-                // 删除第n份报纸
+                // 删除第n个桌面的壁纸
                 else
                 {
                     symbol = args.FirstOrDefault(x => Regex.IsMatch(x, @"s\ddeletepaper"));
@@ -52,7 +52,7 @@ namespace DGMQuickMenuCommand
                         int index = symbol.First(x => x.IsNumber()) - '1';
                         controller.DeletePaper(index);
                     }
-                    // 收藏第n分报纸
+                    // 收藏第n个桌面的壁纸
                     else
                     {
                         symbol = args.FirstOrDefault(x => Regex.IsMatch(x, @"s\dfavpapper"));
